@@ -55,17 +55,18 @@ namespace ValraTix.Tests
 			string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
 			string file = Path.Combine(dir, "Microsoft", "eHome", "ehshell.config");
 			Directory.CreateDirectory(Path.GetDirectoryName(file));
+			string config = "<ehshell><STBSettings><a><b><c>{0}</c></b></a></STBSettings></ehshell>";
 			string values = "<iVideoSource>2</iVideoSource><fHasSTB>1</fHasSTB><cDigits>5</cDigits><fEnter>0</fEnter><fHasSTBRemote>1</fHasSTBRemote><strCodesetSTB>http://codesets/file</strCodesetSTB>";
 			Environment.SetEnvironmentVariable("ProgramData", dir);
 			try
 			{
-				File.WriteAllText(file, "<ehshell><STBSettings><a><b><c>" + values + "</c></b></a></STBSettings></ehshell>");
+				File.WriteAllText(file, String.Format(config, values));
 				MCIR ir = new MCIR();
 				Assert.Equal(2, ir.getInputSource());
 				Assert.Equal("<stb>\r\n<keyinterval>200</keyinterval>\r\n<useenter>false</useenter>\r\n<numdigits>5</numdigits>\r\n<codeseturl>http://codesets/file</codeseturl>\r\n</stb>", ir.buildXml());
 
 				// With one of the six values missing from the file, the registry values stand.
-				File.WriteAllText(file, "<ehshell><STBSettings><a><b><c>" + values.Replace("<fHasSTBRemote>1</fHasSTBRemote>", "") + "</c></b></a></STBSettings></ehshell>");
+				File.WriteAllText(file, String.Format(config, values.Replace("<fHasSTBRemote>1</fHasSTBRemote>", "")));
 				ir = new MCIR();
 				Assert.Equal(4, ir.getInputSource());
 				Assert.Contains("<codeseturl>http://codesets/registry</codeseturl>", ir.buildXml());

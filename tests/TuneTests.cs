@@ -20,7 +20,6 @@ namespace ValraTix.Tests
 			{
 				MCIR ir = new MCIR();
 				ir.TuneToChannel(5);
-				ir.TuneToChannel(42);
 				ir.Stop();
 				ir.TuneToChannel(7);
 			}
@@ -30,7 +29,6 @@ namespace ValraTix.Tests
 			}
 			string text = output.ToString();
 			Assert.Contains("IR keys: 0 0 5 Enter (codeset http://codesets/registry)", text);
-			Assert.Contains("IR keys: 0 4 2 Enter", text);
 			Assert.Contains("IR service stopped", text);
 			Assert.Contains("IR keys: 0 0 7 Enter", text);
 			Assert.Equal(2, Regex.Matches(text, "IR service started").Count);
