@@ -83,6 +83,7 @@ namespace ValraTix
 					
 					RegistryKey sub_subkey1 = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Media Center\\Settings\\TVConfig");
 					if (sub_subkey1 != null) 
+					using (sub_subkey1)
 					{
 						m_fHasSTB = Int32.Parse(sub_subkey1.GetValue("fHasSTB").ToString());
 						m_iVideoSource = Int32.Parse(sub_subkey1.GetValue("iVideoSource").ToString());
@@ -90,6 +91,7 @@ namespace ValraTix
                     }
 					sub_subkey1 = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Media Center\\Settings\\RecorderSettings0");
 					if (sub_subkey1 != null)
+					using (sub_subkey1)
 					{
 						m_cDigits = Int32.Parse(sub_subkey1.GetValue("cDigits").ToString());
 						m_fEnter = Int32.Parse(sub_subkey1.GetValue("fEnter").ToString());
@@ -99,9 +101,9 @@ namespace ValraTix
                     }
 					return true;
 				} 
-				catch (Exception) 
+				catch (Exception ex) 
 				{
-					log.Error("Could not get config from registry",e);
+					log.Error("Could not get config from registry",ex);
 					return false;
 				}
 			}
@@ -124,8 +126,8 @@ namespace ValraTix
 		}
 		
 		/// <summary>
-		/// The service must be started before the box is initialized. On any failure m_SetTopBox
-		/// stays null, so the next TuneToChannel tries Start again.
+		/// The service must be started before the box is initialized. On any failure the service
+		/// is stopped and m_SetTopBox is null, so the next TuneToChannel tries Start again.
 		/// </summary>
 		public void Start()
 		{
@@ -145,6 +147,8 @@ namespace ValraTix
 			catch (Exception e) 
 			{
 				log.Error("",e);
+				if (m_IRM != null)
+					Stop();
 			}
 		}
 		public void Stop() 

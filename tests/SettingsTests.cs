@@ -10,7 +10,7 @@ namespace ValraTix.Tests
 {
 	public class SettingsTests
 	{
-		const string Settings = "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Media Center\\Settings\\";
+		internal const string Settings = "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Media Center\\Settings\\";
 
 		/// <summary>
 		/// Sets the TVConfig and RecorderSettings0 values that readMCEConfig falls back to.
