@@ -61,19 +61,19 @@ namespace ValraTix
 			int has = 0;
 			// The native path is checked first, then the Wow6432Node path. Any value above 0
 			// counts. A key that exists but lacks the value throws, and Main logs the error.
-			RegistryKey sub_subkey1 = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Orb networks\\Orb\\OrbTV");
-			if (sub_subkey1 != null)
+			RegistryKey key = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Orb networks\\Orb\\OrbTV");
+			if (key != null)
 			{
-				has = Int32.Parse(sub_subkey1.GetValue("HasSetTopBox").ToString());
-				sub_subkey1.Close();
+				has = Int32.Parse(key.GetValue("HasSetTopBox").ToString());
+				key.Close();
 			}
 			else 
 			{
-				sub_subkey1 = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Wow6432Node\\Orb networks\\Orb\\OrbTV");
-				if (sub_subkey1 != null)
+				key = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Wow6432Node\\Orb networks\\Orb\\OrbTV");
+				if (key != null)
 				{
-					has = Int32.Parse(sub_subkey1.GetValue("HasSetTopBox").ToString());
-					sub_subkey1.Close();
+					has = Int32.Parse(key.GetValue("HasSetTopBox").ToString());
+					key.Close();
 				}
 			}
 			if (has > 0)

@@ -81,23 +81,23 @@ namespace ValraTix
 				try 
 				{
 					
-					RegistryKey sub_subkey1 = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Media Center\\Settings\\TVConfig");
-					if (sub_subkey1 != null) 
-					using (sub_subkey1)
+					RegistryKey key = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Media Center\\Settings\\TVConfig");
+					if (key != null) 
+					using (key)
 					{
-						m_fHasSTB = Int32.Parse(sub_subkey1.GetValue("fHasSTB").ToString());
-						m_iVideoSource = Int32.Parse(sub_subkey1.GetValue("iVideoSource").ToString());
-						sub_subkey1.Close();
+						m_fHasSTB = Int32.Parse(key.GetValue("fHasSTB").ToString());
+						m_iVideoSource = Int32.Parse(key.GetValue("iVideoSource").ToString());
+						key.Close();
                     }
-					sub_subkey1 = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Media Center\\Settings\\RecorderSettings0");
-					if (sub_subkey1 != null)
-					using (sub_subkey1)
+					key = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Media Center\\Settings\\RecorderSettings0");
+					if (key != null)
+					using (key)
 					{
-						m_cDigits = Int32.Parse(sub_subkey1.GetValue("cDigits").ToString());
-						m_fEnter = Int32.Parse(sub_subkey1.GetValue("fEnter").ToString());
-						m_fHasSTBRemote = Int32.Parse(sub_subkey1.GetValue("fHasSTBRemote").ToString());
-						m_strCodesetSTB = sub_subkey1.GetValue("strCodesetSTB").ToString();
-						sub_subkey1.Close();
+						m_cDigits = Int32.Parse(key.GetValue("cDigits").ToString());
+						m_fEnter = Int32.Parse(key.GetValue("fEnter").ToString());
+						m_fHasSTBRemote = Int32.Parse(key.GetValue("fHasSTBRemote").ToString());
+						m_strCodesetSTB = key.GetValue("strCodesetSTB").ToString();
+						key.Close();
                     }
 					return true;
 				} 
