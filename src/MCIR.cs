@@ -58,11 +58,11 @@ namespace ValraTix
 				// With no resolver, loading does not fetch external resources such as DTDs.
 				doc.XmlResolver = null;
 				doc.Load(sb.ToString());
-				XmlNode xmlDoc = doc.LastChild;
+				XmlNode root = doc.LastChild;
 				// The path must be the last node's STBSettings element followed by three first
 				// children. A missing node or unparsable value throws, which falls through to the
 				// registry.
-				XmlNode recorderSettings = xmlDoc["STBSettings"].FirstChild.FirstChild.FirstChild;
+				XmlNode recorderSettings = root["STBSettings"].FirstChild.FirstChild.FirstChild;
 				m_iVideoSource = Int32.Parse(recorderSettings["iVideoSource"].InnerText);
 				m_fHasSTB = Int32.Parse(recorderSettings["fHasSTB"].InnerText);
 				m_cDigits = Int32.Parse(recorderSettings["cDigits"].InnerText);
